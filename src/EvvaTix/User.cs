@@ -16,6 +16,7 @@ namespace EvvaTix
         {
             ELVOZA = 0,
             PC,
+            THD,
         }
 
 		private static User instance;

@@ -4,8 +4,8 @@ namespace EvvaTix
     {
 
         /// <summary>
-        /// These flags are not read here. xValue and xValueCGU always return the production URLs
-        /// whatever the flags say.
+        /// These flags are not read here. xValue returns ELVOZA_API_URL from the environment when
+        /// it is set, else the production URL; xValueCGU always returns the production URL.
         /// </summary>
         public const bool IS_DEV = false;
         public const bool IS_REC = false;
@@ -29,6 +29,9 @@ namespace EvvaTix
         {
             get
             {
+                string url = System.Environment.GetEnvironmentVariable("ELVOZA_API_URL");
+                if (!string.IsNullOrEmpty(url))
+                    return url;
 
                 return API_URL_PROD;
             }

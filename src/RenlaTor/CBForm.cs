@@ -313,7 +313,7 @@ namespace RenlaTor
 			// The flag wraps only the programmatic writes, then is turned off so later user input
 			// is handled again.
 			disableAfterTextChangeEvent = true;
-			etExp.Text = ELVOZA.FormatExpirationDate(expDate, CBForm.SEPARATOR_EXP_DATE, editing: true);
+			etExp.Text = ELVOZA.FormatExpirationDate(expDate, CBForm.SEPARATOR_EXP_DATE, addSep: true);
 			etCVV.Text = "XXX";
 			editingCBType = cbType;
 			updateCBTypeImage(editingCBType);

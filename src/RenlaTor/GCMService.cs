@@ -88,7 +88,7 @@ namespace RenlaTor
 
 		protected void createNotification(string desc, Dictionary<string, Object> opts, int notificationId)
 		{
-			var title = GetString(Resource.String.appname);
+			var title = GetString(Resource.String.app_name);
 			//Get the notification manager instance
 			var notificationManager = GetSystemService(Context.NotificationService) as NotificationManager;
 			 

@@ -729,5 +729,16 @@ namespace RenlaTor
 			// 19 px.
 			return (int) (dp * context.Resources.DisplayMetrics.Density);
 		}
+
+		/// <summary>
+		/// Shows the API's error texts, or a plain message when the reply held none.
+		/// </summary>
+		public static void ShowErrors(this Context context, Dictionary<int, string> errors)
+		{
+			string message = errors == null || errors.Count == 0
+				? context.GetString(Resource.String.error_generic)
+				: string.Join("\n", ELVOZA.Instance.getErrorsMessages(errors));
+			Toast.MakeText(context, message, ToastLength.Long).Show();
+		}
 	}
 }
