@@ -66,6 +66,8 @@ namespace RenlaTor
 			menuListView.Adapter = menuAdapter;
 			menuListView.ItemClick += delegate(object sender, AdapterView.ItemClickEventArgs e) {
 				menuAdapter.ItemClicked(e);
+				// Logout from the menu brings the login/register header back at once.
+				headerToolbar.Visibility = User.Instance.IsLogged ? ViewStates.Gone : ViewStates.Visible;
 			};
             drawerToggle.MenuAdapter = menuAdapter;
 		

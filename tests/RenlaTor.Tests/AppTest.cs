@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Android;
 using EvvaTix;
 using RenlaTor;
@@ -85,6 +86,26 @@ namespace RenlaTor.Tests
 			bool ok = false;
 			Device.Invoke(() => User.Instance.Login("marie@example.com", password, () => ok = true, (s, r, j) => { }));
 			Assert.True(ok);
+		}
+
+		protected string Do(string command)
+		{
+			return Device.Command(command);
+		}
+
+		/// <summary>The #N name of the first printed view whose line holds text.</summary>
+		protected static string Num(string screen, string text)
+		{
+			return Regex.Match(screen, @"(#\d+) [^\n]*" + Regex.Escape(text)).Groups[1].Value;
+		}
+
+		/// <summary>Logs in from the header's button.</summary>
+		protected string LogIn(string password = "secret1")
+		{
+			Do("tap btnLogin");
+			Do("type etIdentifiant marie@example.com");
+			Do("type etPassword " + password);
+			return Do("tap btnValider");
 		}
 
 		public void Dispose()
