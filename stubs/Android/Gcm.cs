@@ -40,12 +40,7 @@ namespace Gcm.Client
 		internal void Handle(Intent intent)
 		{
 			if (intent.Action == Constants.INTENT_FROM_GCM_MESSAGE) OnMessage(this, intent);
-			else if (intent.Action == Constants.INTENT_FROM_GCM_REGISTRATION_CALLBACK)
-			{
-				if (intent.GetStringExtra("error") != null) OnError(this, intent.GetStringExtra("error"));
-				else if (intent.GetStringExtra("unregistered") != null) OnUnRegistered(this, intent.GetStringExtra("unregistered"));
-				else OnRegistered(this, intent.GetStringExtra("registration_id"));
-			}
+			else if (intent.Action == Constants.INTENT_FROM_GCM_REGISTRATION_CALLBACK) OnRegistered(this, intent.GetStringExtra("registration_id"));
 		}
 	}
 
