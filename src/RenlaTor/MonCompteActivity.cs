@@ -32,6 +32,10 @@ namespace RenlaTor
 			etNewPassword = FindViewById<EditText>(Resource.Id.etNewPassword);
 
 			FindViewById<Button>(Resource.Id.btnSave).Click += delegate {
+				if (cbForm.IsEdited && !cbForm.IsValid) {
+					Toast.MakeText(this, Resource.String.cb_incomplete, ToastLength.Long).Show();
+					return;
+				}
 				SavePhone(() => SavePassword(() => SaveCard(() => {
 					Toast.MakeText(this, Resource.String.compte_saved, ToastLength.Short).Show();
 					Finish();
@@ -65,10 +69,6 @@ namespace RenlaTor
 		{
 			if (!cbForm.IsEdited) {
 				next();
-				return;
-			}
-			if (!cbForm.IsValid) {
-				Toast.MakeText(this, Resource.String.cb_incomplete, ToastLength.Long).Show();
 				return;
 			}
 			User.Instance.EditCreditCard(cbForm.CardNumber, cbForm.ExpMonth, cbForm.ExpYear, cbForm.CVV, next, this.ShowErrors);

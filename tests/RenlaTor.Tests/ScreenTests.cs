@@ -102,6 +102,9 @@ namespace RenlaTor.Tests
 			screen = Do("tap " + Num(screen, "AppCompatTextView \"XXXX\""));
 			Do("type " + Num(screen, CardNumberHint) + " 5105105105105100");
 			Do("type 200 0730");
+			screen = Do("tap btnSave");
+			Assert.StartsWith("MonCompteActivity", screen);
+			Assert.Contains("toast: La carte bancaire est incomplète.", screen);
 			Do("type 100 456");
 			screen = Do("tap btnSave");
 			Assert.StartsWith("MainActivity", screen);
