@@ -18,10 +18,7 @@ using Android.Widget;
 
 namespace Java.Lang
 {
-	public class Object : IDisposable
-	{
-		public void Dispose() { }
-	}
+	public class Object { }
 
 	public interface IRunnable
 	{
@@ -44,7 +41,7 @@ namespace Java.Math
 
 namespace Android.Runtime
 {
-	public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+	public enum JniHandleOwnership { DoNotTransfer = 0 }
 }
 
 namespace Android.OS
@@ -97,13 +94,13 @@ namespace Android.Net
 
 namespace Android.Media
 {
-	[Flags] public enum RingtoneType { Ringtone = 1, Notification = 2, Alarm = 4, All = 7 }
+	[Flags] public enum RingtoneType { Notification = 2 }
 
 	public static class RingtoneManager
 	{
 		public static Android.Net.Uri GetDefaultUri(RingtoneType type)
 		{
-			return Android.Net.Uri.Parse("content://settings/system/" + (type == RingtoneType.Notification ? "notification_sound" : type == RingtoneType.Alarm ? "alarm_alert" : "ringtone"));
+			return Android.Net.Uri.Parse("content://settings/system/notification_sound");
 		}
 	}
 }
@@ -119,7 +116,6 @@ namespace Android.Content
 		public string PackageName { get { return Android.Device.Current.Res.PackageName; } }
 		public PackageManager PackageManager { get { return new PackageManager(); } }
 		public string GetString(int resId) { return Resources.GetString(resId); }
-		public string GetString(int resId, params object[] formatArgs) { return Resources.GetString(resId, formatArgs); }
 		public void StartActivity(Type type) { StartActivity(new Intent(this, type)); }
 		public virtual void StartActivity(Intent intent) { Android.Device.Current.StartActivity(intent); }
 		public virtual Java.Lang.Object GetSystemService(string name)
@@ -128,17 +124,15 @@ namespace Android.Content
 		}
 	}
 
-	[Flags] public enum ActivityFlags { ClearTop = 0x4000000, NewTask = 0x10000000, SingleTop = 0x20000000 }
+	[Flags] public enum ActivityFlags { ClearTop = 0x4000000, SingleTop = 0x20000000 }
 
 	public class Intent : Java.Lang.Object
 	{
 		public const string ActionMain = "android.intent.action.MAIN";
 		public const string ActionCall = "android.intent.action.CALL";
-		public const string ActionDial = "android.intent.action.DIAL";
 		public const string ActionBootCompleted = "android.intent.action.BOOT_COMPLETED";
 		readonly Android.OS.Bundle extras = new Android.OS.Bundle();
 
-		public Intent() { }
 		public Intent(string action) { Action = action; }
 		public Intent(string action, Android.Net.Uri uri) { Action = action; Data = uri; }
 		public Intent(Context packageContext, Type type) { Component = type; }
@@ -187,12 +181,10 @@ namespace Android.Content
 		ISharedPreferencesEditor PutString(string key, string value);
 		ISharedPreferencesEditor PutInt(string key, int value);
 		ISharedPreferencesEditor PutBoolean(string key, bool value);
-		ISharedPreferencesEditor Remove(string key);
 		void Apply();
-		bool Commit();
 	}
 
-	// The default shared preferences: one JSON file in the device's data folder, written on Apply/Commit.
+	// The default shared preferences: one JSON file in the device's data folder, written on Apply.
 	internal sealed class PreferencesFile : ISharedPreferences
 	{
 		readonly string path;
@@ -256,22 +248,18 @@ namespace Android.Content
 			public ISharedPreferencesEditor PutString(string key, string value) { changes[key] = value; return this; }
 			public ISharedPreferencesEditor PutInt(string key, int value) { changes[key] = value; return this; }
 			public ISharedPreferencesEditor PutBoolean(string key, bool value) { changes[key] = value; return this; }
-			public ISharedPreferencesEditor Remove(string key) { changes[key] = null; return this; }
 			public void Apply() { prefs.Write(changes); }
-			public bool Commit() { prefs.Write(changes); return true; }
 		}
 	}
 }
 
 namespace Android.Content.PM
 {
-	[Flags] public enum PackageInfoFlags { Activities = 1 }
+	[Flags] public enum PackageInfoFlags { }
 
 	public class PackageInfo : Java.Lang.Object
 	{
-		public string PackageName { get; internal set; }
 		public string VersionName { get; internal set; }
-		public int VersionCode { get; internal set; }
 	}
 
 	/// <summary>Knows the one package: the app's, from Properties/AndroidManifest.xml.</summary>
@@ -281,7 +269,7 @@ namespace Android.Content.PM
 		{
 			Android.ResourceTable r = Android.Device.Current.Res;
 			if (packageName != r.PackageName) throw new InvalidOperationException("NameNotFoundException: " + packageName);
-			return new PackageInfo { PackageName = r.PackageName, VersionName = r.VersionName, VersionCode = r.VersionCode };
+			return new PackageInfo { VersionName = r.VersionName };
 		}
 	}
 }
@@ -300,21 +288,11 @@ namespace Android.Content.Res
 		public DisplayMetrics DisplayMetrics { get { return new DisplayMetrics(); } }
 		public string GetString(int id) { return Android.Device.Current.Res.GetString(id); }
 		public Color GetColor(int id) { return Android.Device.Current.Res.GetColor(id); }
-
-		/// <summary>Java-style %s, %d, %N$s and %% formatting, as Android's getString(id, args).</summary>
-		public string GetString(int id, params object[] formatArgs)
-		{
-			int next = 0;
-			return System.Text.RegularExpressions.Regex.Replace(GetString(id), "%(?:(\\d+)\\$)?([sd%])", m =>
-				m.Groups[2].Value == "%" ? "%" : Convert.ToString(formatArgs[m.Groups[1].Success ? int.Parse(m.Groups[1].Value) - 1 : next++],
-					System.Globalization.CultureInfo.InvariantCulture));
-		}
 	}
 
 	public class TypedArray : Java.Lang.Object
 	{
 		public Drawable GetDrawable(int index) { return new Drawable(); }
-		public void Recycle() { }
 	}
 }
 
@@ -337,7 +315,6 @@ namespace Android.App
 	{
 		public string Theme { get; set; }
 		public string Icon { get; set; }
-		public string Label { get; set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
@@ -354,12 +331,11 @@ namespace Android.App
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class IntentFilterAttribute : Attribute
 	{
-		public IntentFilterAttribute(string[] actions) { Actions = actions; }
-		public string[] Actions { get; private set; }
+		public IntentFilterAttribute(string[] actions) { }
 		public string[] Categories { get; set; }
 	}
 
-	public enum Result { Canceled = 0, FirstUser = 1, Ok = -1 }
+	public enum Result { }
 
 	public class Application : Context
 	{
@@ -426,16 +402,14 @@ namespace Android.App
 		}
 	}
 
-	[Flags] public enum NotificationDefaults { All = -1, Sound = 1, Vibrate = 2, Lights = 4 }
+	[Flags] public enum NotificationDefaults { Vibrate = 2 }
 
 	public class Notification : Java.Lang.Object
 	{
 		public NotificationDefaults Defaults { get; set; }
 		internal string Title, Text;
-		internal int Icon;
 		internal bool AutoCancel;
 		internal PendingIntent ContentIntent;
-		internal Android.Net.Uri Sound;
 	}
 
 	public class NotificationManager : Java.Lang.Object
@@ -443,7 +417,7 @@ namespace Android.App
 		public void Notify(int id, Notification notification) { Android.Device.Current.Notify(id, notification); }
 	}
 
-	[Flags] public enum PendingIntentFlags { UpdateCurrent = 0x8000000, CancelCurrent = 0x10000000, NoCreate = 0x20000000, OneShot = 0x40000000 }
+	[Flags] public enum PendingIntentFlags { UpdateCurrent = 0x8000000 }
 
 	public sealed class PendingIntent : Java.Lang.Object
 	{
@@ -477,7 +451,6 @@ namespace Android.Support.V7.App
 	public class ActionBar : Java.Lang.Object
 	{
 		internal ActionBar() { }
-		public string Title { get; set; }
 		public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) { }
 		public void SetHomeButtonEnabled(bool enabled) { }
 		public void SetHomeAsUpIndicator(int resId) { }
@@ -490,9 +463,6 @@ namespace Android.Support.V7.App
 	{
 		public ActionBarDrawerToggle(Activity activity, DrawerLayout drawerLayout, Toolbar toolbar, int openDrawerContentDescRes, int closeDrawerContentDescRes) { }
 		public bool DrawerIndicatorEnabled { get; set; }
-		public virtual void OnDrawerClosed(View drawerView) { }
-		public virtual void OnDrawerOpened(View drawerView) { }
-		public virtual void OnDrawerSlide(View drawerView, float slideOffset) { }
 		public virtual void OnDrawerStateChanged(int newState) { }
 	}
 }

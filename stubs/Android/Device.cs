@@ -1,26 +1,6 @@
 // Stand-in of the Android device for running the app off-device: one main looper, the activity
 // stack, the app's resources and preferences, and the screen printed as text, driven by commands.
-//
-// Screen print (after Start, and after each command once the app is idle), one item a line:
-//   line 1: the top activity's class name, or "(no activity)", or "(app ended)" after back on the
-//     last activity;
-//   then each visible view (itself and all its ancestors Visible), depth-first in tree order,
-//   indented two spaces per depth:  #N Type idName DETAIL
-//     N: 1, 2, ... in print order (commands may name a view "#N");
-//     Type: the view's class name; idName: its Resource.Id constant name, or its number when the
-//       id has no name, left out when the view has no id;
-//     DETAIL: TextView/EditText/Button: "text" (a newline shown as \n), or hint="..." when the
-//       text is empty and there is a hint; CheckBox: [x] or [ ] before its text; ImageView:
-//       @drawable/NAME or the URL loaded into it; WebView: "text" of its HTML, tags removed and
-//       whitespace folded; " (disabled)" at the end when Enabled is false;
-//     the rows of a ListView or RecyclerView follow it one level deeper, each row's own line
-//       starting "[ROW] " (rows are numbered from 0 in that order for "tap NAME ROW");
-//   then what happened since the last print, one a line:
-//     toast: TEXT | progress: MESSAGE | progress dismissed | notification ID: TITLE - TEXT |
-//     dialled: NUMBER | crash: ExceptionType: message | error: WHAT (a command that could not be done)
-// Commands: tap NAME [ROW] | type NAME TEXT | pull NAME | back | push KEY=VALUE ... |
-//   notification ID | wait SECONDS | screen | quit. NAME is an id name on the screen (first in
-//   print order, rows included) or #N of the last print.
+// README.md ("Using the app on the device stand-in") tells the print and the commands.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -56,10 +36,8 @@ namespace Android
 			readonly Device device;
 			public MainContext(Device device) { this.device = device; }
 			public override void Post(SendOrPostCallback d, object state) { device.Post(() => d(state)); }
-			public override void Send(SendOrPostCallback d, object state) { device.OnMain(() => { d(state); return 0; }); }
 			public override void OperationStarted() { device.Operation(1); }
 			public override void OperationCompleted() { device.Operation(-1); }
-			public override SynchronizationContext CreateCopy() { return this; }
 		}
 
 		sealed class CommandError : Exception { public CommandError(string m) : base(m) { } }
@@ -139,7 +117,6 @@ namespace Android
 			line = (line ?? "").Trim();
 			int sp = line.IndexOf(' ');
 			string verb = sp < 0 ? line : line.Substring(0, sp), rest = sp < 0 ? "" : line.Substring(sp + 1).Trim();
-			if (verb == "quit") { Stop(); return ""; }
 			double seconds;
 			if (verb == "wait" && double.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds) && seconds >= 0)
 				Wait(seconds);
@@ -401,7 +378,6 @@ namespace Android
 			lock (pendingIntents)
 			{
 				PendingIntent p = pendingIntents.Find(x => x.RequestCode == requestCode && x.Intent.FilterEquals(intent));
-				if (p != null && (flags & PendingIntentFlags.CancelCurrent) != 0) { pendingIntents.Remove(p); p = null; }
 				if (p == null) pendingIntents.Add(p = new PendingIntent(requestCode, new Intent(intent)));
 				else if ((flags & PendingIntentFlags.UpdateCurrent) != 0) p.Intent = new Intent(intent);
 				return p;
@@ -469,8 +445,6 @@ namespace Android
 						string name = sp < 0 ? rest : rest.Substring(0, sp);
 						EditText field = Find(name) as EditText;
 						if (field == null) throw Error(name + " is not an edit field");
-						if (!field.Enabled) throw Error(name + " is disabled");
-						field.RequestFocus();
 						field.Text = sp < 0 ? "" : rest.Substring(sp + 1);
 						break;
 					}
@@ -542,8 +516,6 @@ namespace Android
 			View target = v;
 			while (target != null && !target.Clickable) target = target.Parent as View;
 			if (target == null) throw Error(name + " is not clickable");
-			if (!target.Enabled) throw Error(name + " is disabled");
-			if (target is EditText) target.RequestFocus();
 			target.PerformClick();
 		}
 
@@ -631,10 +603,9 @@ namespace Android
 			}
 			else if (v is WebView)
 			{
-				string html = Regex.Replace(((WebView)v).Data ?? "", "<(script|style)[^>]*>.*?</\\1>", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+				string html = ((WebView)v).Data ?? "";
 				s.Append(" \"").Append(Regex.Replace(WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]*>", " ")), "\\s+", " ").Trim()).Append('"');
 			}
-			if (!v.Enabled) s.Append(" (disabled)");
 			return s.ToString();
 		}
 
@@ -655,7 +626,6 @@ namespace Android
 		Assembly app;
 		string dir = "";
 		public string PackageName = "", VersionName = "";
-		public int VersionCode;
 
 		public void Load(Assembly app)
 		{
@@ -690,7 +660,6 @@ namespace Android
 				XElement m = XDocument.Load(manifest).Root;
 				PackageName = (string)m.Attribute("package") ?? "";
 				VersionName = (string)m.Attribute(XName.Get("versionName", AndroidNs)) ?? "";
-				int.TryParse((string)m.Attribute(XName.Get("versionCode", AndroidNs)), out VersionCode);
 			}
 		}
 
@@ -743,9 +712,7 @@ namespace Android
 		{
 			string name = Name("layout", id);
 			if (name == null) throw new Android.Content.Res.Resources.NotFoundException("layout resource ID #0x" + id.ToString("x"));
-			string path = Path.Combine(dir, "layout", name + ".axml");
-			if (!File.Exists(path)) path = Path.Combine(dir, "layout", name + ".xml");
-			return XDocument.Load(path).Root;
+			return XDocument.Load(Path.Combine(dir, "layout", name + ".axml")).Root;
 		}
 
 		public static string Attr(XElement e, string name)
@@ -753,7 +720,7 @@ namespace Android
 			return (string)e.Attribute(XName.Get(name, AndroidNs));
 		}
 
-		// A layout tag: a short name of Android.Widget/Views/Webkit, or a full type name of the stub or the app.
+		// A layout tag: a short name of Android.Widget, or a full type name of the stub or the app.
 		public Type ViewType(string tag)
 		{
 			Type t;
@@ -763,7 +730,7 @@ namespace Android
 				t = stub.GetTypes().Concat(app == null ? new Type[0] : app.GetTypes())
 					.FirstOrDefault(x => string.Equals(x.FullName, tag, StringComparison.OrdinalIgnoreCase));
 			else
-				t = new[] { "Android.Widget.", "Android.Views.", "Android.Webkit." }.Select(ns => stub.GetType(ns + tag)).FirstOrDefault(x => x != null);
+				t = stub.GetType("Android.Widget." + tag);
 			if (t == null || !typeof(View).IsAssignableFrom(t)) throw new InvalidOperationException("Error inflating class " + tag);
 			return viewTypes[tag] = t;
 		}

@@ -64,12 +64,12 @@ namespace Android.Support.V4.App
 		{
 			readonly Notification n = new Notification();
 			public Builder(Context context) { }
-			public Builder SetSmallIcon(int icon) { n.Icon = icon; return this; }
+			public Builder SetSmallIcon(int icon) { return this; }
 			public Builder SetContentTitle(string title) { n.Title = title; return this; }
 			public Builder SetContentText(string text) { n.Text = text; return this; }
 			public Builder SetAutoCancel(bool autoCancel) { n.AutoCancel = autoCancel; return this; }
 			public Builder SetContentIntent(PendingIntent intent) { n.ContentIntent = intent; return this; }
-			public Builder SetSound(Android.Net.Uri sound) { n.Sound = sound; return this; }
+			public Builder SetSound(Android.Net.Uri sound) { return this; }
 			public Notification Build() { return n; }
 		}
 	}

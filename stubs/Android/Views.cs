@@ -27,7 +27,7 @@ namespace Android.Util
 {
 	public interface IAttributeSet { }
 
-	public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2, Pt = 3, In = 4, Mm = 5 }
+	public enum ComplexUnitType { Sp = 2 }
 
 	/// <summary>A density of 1: one dp is one pixel.</summary>
 	public class DisplayMetrics : Java.Lang.Object
@@ -42,7 +42,6 @@ namespace Android.Graphics
 	{
 		public byte A, R, G, B;
 		public Color(int argb) { A = (byte)(argb >> 24); R = (byte)(argb >> 16); G = (byte)(argb >> 8); B = (byte)argb; }
-		public int ToArgb() { return A << 24 | R << 16 | G << 8 | B; }
 
 		/// <summary>#RRGGBB or #AARRGGBB.</summary>
 		public static Color ParseColor(string colorString)
@@ -50,7 +49,6 @@ namespace Android.Graphics
 			uint v = uint.Parse(colorString.TrimStart('#'), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
 			return new Color((int)(colorString.Length == 7 ? v | 0xff000000 : v));
 		}
-		public override string ToString() { return "#" + ToArgb().ToString("x8"); }
 	}
 }
 
@@ -79,18 +77,18 @@ namespace Android.Text
 		}
 	}
 
-	[Flags] public enum InputTypes { Null = 0, ClassText = 1, ClassNumber = 2, ClassPhone = 3, TextVariationEmailAddress = 0x20, TextVariationPassword = 0x80 }
+	[Flags] public enum InputTypes { ClassNumber = 2 }
 
 	public class AfterTextChangedEventArgs : EventArgs { }
 }
 
 namespace Android.Views
 {
-	public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
+	public enum ViewStates { Visible = 0, Gone = 8 }
 
-	[Flags] public enum GravityFlags { NoGravity = 0, CenterHorizontal = 1, Left = 3, Right = 5, CenterVertical = 16, Center = 17, Top = 48, Bottom = 80 }
+	[Flags] public enum GravityFlags { Left = 3, Center = 17, Bottom = 80 }
 
-	public enum TextAlignment { Inherit = 0, Gravity = 1, TextStart = 2, TextEnd = 3, Center = 4, ViewStart = 5, ViewEnd = 6 }
+	public enum TextAlignment { Center = 4 }
 
 	public interface IViewParent { }
 
@@ -112,13 +110,11 @@ namespace Android.Views
 		public object Tag { get; set; }
 		public ViewStates Visibility { get; set; }
 		public bool Clickable { get; set; }
-		public bool Enabled { get; set; } = true;
 		public ViewGroup.LayoutParams LayoutParameters { get; set; }
 		public IViewParent Parent { get; internal set; }
 		public Drawable Foreground { get; set; }
 		public TextAlignment TextAlignment { get; set; }
 		public int NextFocusDownId { get; set; } = NoId;
-		internal int BackgroundResource;
 
 		/// <summary>One click listener a view, as on Android: Click and SetOnClickListener replace each other.</summary>
 		public event EventHandler Click
@@ -142,7 +138,7 @@ namespace Android.Views
 			return true;
 		}
 
-		public void SetBackgroundResource(int resid) { BackgroundResource = resid; }
+		public void SetBackgroundResource(int resid) { }
 		public bool RequestFocus() { return true; }
 
 		public View FindViewById(int id) { return id == NoId ? null : Find(v => v.Id == id); }
@@ -159,7 +155,6 @@ namespace Android.Views
 		public ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		public ViewGroup(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
-		public int ChildCount { get { return Children.Count; } }
 		public View GetChildAt(int index) { return index >= 0 && index < Children.Count ? Children[index] : null; }
 
 		public virtual void AddView(View child)
@@ -189,22 +184,18 @@ namespace Android.Views
 		public class LayoutParams : Java.Lang.Object
 		{
 			public const int MatchParent = -1, WrapContent = -2;
-			public LayoutParams(int width, int height) { Width = width; Height = height; }
-			public int Width { get; set; }
-			public int Height { get; set; }
+			public LayoutParams(int width, int height) { }
 		}
 
 		public class MarginLayoutParams : LayoutParams
 		{
 			public MarginLayoutParams(int width, int height) : base(width, height) { }
 			public int LeftMargin { get; set; }
-			public int TopMargin { get; set; }
 			public int RightMargin { get; set; }
-			public int BottomMargin { get; set; }
 		}
 	}
 
-	/// <summary>Builds views from Resources/layout/NAME.axml: tag → view type, id, text, hint, visibility, src, checked, enabled.</summary>
+	/// <summary>Builds views from Resources/layout/NAME.axml: tag → view type, id, text, hint.</summary>
 	public class LayoutInflater : Java.Lang.Object
 	{
 		readonly Context context;
@@ -225,32 +216,17 @@ namespace Android.Views
 		View Create(XElement e)
 		{
 			ResourceTable res = Android.Device.Current.Res;
-			if (e.Name.LocalName == "include")
-				return Create(res.Layout(res.Id("layout", ((string)e.Attribute("layout")).Substring("@layout/".Length))));
 			Type type = res.ViewType(e.Name.LocalName);
 			ConstructorInfo ctor = type.GetConstructor(new[] { typeof(Context), typeof(IAttributeSet) });
-			View v = ctor != null ? (View)ctor.Invoke(new object[] { context, new XmlAttributes(e) }) : (View)Activator.CreateInstance(type, context);
-			string id = ResourceTable.Attr(e, "id"), visibility = ResourceTable.Attr(e, "visibility");
+			View v = ctor != null ? (View)ctor.Invoke(new object[] { context, null }) : (View)Activator.CreateInstance(type, context);
+			string id = ResourceTable.Attr(e, "id");
 			if (id != null && id.StartsWith("@+id/") || id != null && id.StartsWith("@id/")) v.Id = res.Id("id", id.Substring(id.IndexOf('/') + 1));
-			if (visibility == "gone") v.Visibility = ViewStates.Gone;
-			if (visibility == "invisible") v.Visibility = ViewStates.Invisible;
-			if (ResourceTable.Attr(e, "enabled") == "false") v.Enabled = false;
 			Android.Widget.TextView tv = v as Android.Widget.TextView;
 			if (tv != null && ResourceTable.Attr(e, "text") != null) tv.Text = res.Resolve(ResourceTable.Attr(e, "text"));
 			if (tv != null && ResourceTable.Attr(e, "hint") != null) tv.Hint = res.Resolve(ResourceTable.Attr(e, "hint"));
-			if (v is Android.Widget.CheckBox && ResourceTable.Attr(e, "checked") == "true") ((Android.Widget.CheckBox)v).Checked = true;
-			string src = ResourceTable.Attr(e, "src");
-			if (v is Android.Widget.ImageView && src != null && src.StartsWith("@drawable/"))
-				((Android.Widget.ImageView)v).SetImageResource(res.Id("drawable", src.Substring(10)));
 			if (v is ViewGroup)
 				foreach (XElement c in e.Elements()) ((ViewGroup)v).AddView(Create(c));
 			return v;
-		}
-
-		sealed class XmlAttributes : IAttributeSet
-		{
-			internal readonly XElement Element;
-			public XmlAttributes(XElement element) { Element = element; }
 		}
 	}
 }
@@ -303,13 +279,11 @@ namespace Android.Widget
 
 	public class Button : TextView
 	{
-		public Button(Context context) : base(context) { Clickable = true; }
 		public Button(Context context, IAttributeSet attrs) : base(context, attrs) { Clickable = true; }
 	}
 
 	public class CheckBox : Button
 	{
-		public CheckBox(Context context) : base(context) { }
 		public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		public bool Checked { get; set; }
 
@@ -340,13 +314,11 @@ namespace Android.Widget
 
 	public class ScrollView : FrameLayout
 	{
-		public ScrollView(Context context) : base(context) { }
 		public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 	}
 
 	public class LinearLayout : ViewGroup
 	{
-		public LinearLayout(Context context) : base(context) { }
 		public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		public new class LayoutParams : MarginLayoutParams { public LayoutParams(int width, int height) : base(width, height) { } }
 	}
@@ -361,10 +333,9 @@ namespace Android.Widget
 
 		public new class LayoutParams : MarginLayoutParams
 		{
-			internal readonly Dictionary<LayoutRules, int> Rules = new Dictionary<LayoutRules, int>();
 			public LayoutParams(int width, int height) : base(width, height) { }
-			public void AddRule(LayoutRules verb) { Rules[verb] = -1; }
-			public void AddRule(LayoutRules verb, int subject) { Rules[verb] = subject; }
+			public void AddRule(LayoutRules verb) { }
+			public void AddRule(LayoutRules verb, int subject) { }
 		}
 	}
 

@@ -25,12 +25,9 @@ namespace Android.Widget
 	public interface IListAdapter
 	{
 		int Count { get; }
-		Java.Lang.Object GetItem(int position);
 		long GetItemId(int position);
 		View GetView(int position, View convertView, ViewGroup parent);
 		bool IsEnabled(int position);
-		int GetItemViewType(int position);
-		int ViewTypeCount { get; }
 	}
 
 	public abstract class BaseAdapter : Java.Lang.Object, IListAdapter
@@ -48,7 +45,6 @@ namespace Android.Widget
 
 	public class AdapterView : ViewGroup
 	{
-		public AdapterView(Context context) : base(context) { }
 		public AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
 		public event EventHandler<ItemClickEventArgs> ItemClick;
@@ -56,17 +52,13 @@ namespace Android.Widget
 
 		public class ItemClickEventArgs : EventArgs
 		{
-			public ItemClickEventArgs(AdapterView parent, View view, int position, long id) { Parent = parent; View = view; Position = position; Id = id; }
-			public AdapterView Parent { get; private set; }
-			public View View { get; private set; }
+			public ItemClickEventArgs(AdapterView parent, View view, int position, long id) { Position = position; }
 			public int Position { get; private set; }
-			public long Id { get; private set; }
 		}
 	}
 
 	public class AbsListView : AdapterView
 	{
-		public AbsListView(Context context) : base(context) { }
 		public AbsListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		public new class LayoutParams : ViewGroup.LayoutParams { public LayoutParams(int width, int height) : base(width, height) { } }
 	}
@@ -77,7 +69,6 @@ namespace Android.Widget
 		IListAdapter adapter;
 		List<View> rows;
 
-		public ListView(Context context) : base(context) { }
 		public ListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
 		public IListAdapter Adapter
@@ -115,7 +106,6 @@ namespace Android.Webkit
 	public class WebView : View
 	{
 		public WebView(Context context) : base(context) { }
-		public WebView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		internal string Data;
 		public void LoadData(string data, string mimeType, string encoding) { Data = data; }
 	}
@@ -129,7 +119,6 @@ namespace Android.Support.V7.Widget
 		Adapter adapter;
 		List<ViewHolder> holders;
 
-		public RecyclerView(Context context) : base(context) { }
 		public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
 		public bool HasFixedSize { get; set; }
@@ -191,13 +180,11 @@ namespace Android.Support.V7.Widget
 	public class CardView : FrameLayout
 	{
 		public CardView(Context context) : base(context) { }
-		public CardView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		public float MaxCardElevation { get; set; }
 	}
 
 	public class Toolbar : ViewGroup
 	{
-		public Toolbar(Context context) : base(context) { }
 		public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		public void SetContentInsetsAbsolute(int contentInsetLeft, int contentInsetRight) { }
 	}
@@ -205,13 +192,11 @@ namespace Android.Support.V7.Widget
 	public class AppCompatEditText : EditText
 	{
 		public AppCompatEditText(Context context) : base(context) { }
-		public AppCompatEditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
 	}
 
 	public class AppCompatTextView : TextView
 	{
 		public AppCompatTextView(Context context) : base(context) { }
-		public AppCompatTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 	}
 }
 
@@ -222,26 +207,20 @@ namespace Android.Support.V4.Widget
 	/// <summary>Both the content and the drawer are always in the print; the drawer is never open.</summary>
 	public class DrawerLayout : ViewGroup
 	{
-		public const int StateIdle = 0, StateDragging = 1, StateSettling = 2;
+		public const int StateDragging = 1;
 
 		public interface IDrawerListener
 		{
-			void OnDrawerClosed(View drawerView);
-			void OnDrawerOpened(View drawerView);
-			void OnDrawerSlide(View drawerView, float slideOffset);
 			void OnDrawerStateChanged(int newState);
 		}
 
-		public DrawerLayout(Context context) : base(context) { }
 		public DrawerLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-		internal IDrawerListener Listener;
-		public void SetDrawerListener(IDrawerListener listener) { Listener = listener; }
+		public void SetDrawerListener(IDrawerListener listener) { }
 		public bool IsDrawerOpen(int drawerGravity) { return false; }
 	}
 
 	public class SwipeRefreshLayout : ViewGroup
 	{
-		public SwipeRefreshLayout(Context context) : base(context) { }
 		public SwipeRefreshLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		public event EventHandler Refresh;
 		public bool Refreshing { get; set; }
