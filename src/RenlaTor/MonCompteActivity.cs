@@ -8,7 +8,7 @@ using EvvaTix;
 namespace RenlaTor
 {
 	/// <summary>
-	/// Account: phone, card and password, each saved in turn; the screen closes once all are kept.
+	/// Account: phone, password and card, each saved in turn; the screen closes once all are kept.
 	/// </summary>
 	[Activity(Label = "@string/compte_save")]
 	public class MonCompteActivity : AppCompatActivity
