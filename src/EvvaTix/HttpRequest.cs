@@ -75,7 +75,7 @@ namespace EvvaTix
 
             Console.WriteLine("Execute " + url);
 
-            var client = new HttpClient();
+            using var client = new HttpClient();
             client.Timeout = TimeSpan.FromSeconds(15);
             client.DefaultRequestHeaders.TryAddWithoutValidation("User-Agent", ELVOZA.User_Agent);
 
@@ -112,9 +112,8 @@ namespace EvvaTix
             }
 
             string responseString = await response.Content.ReadAsStringAsync();
-            // Equals compares the whole header value, so a reply typed "application/json;
-            // charset=utf-8" is not treated as JSON and goes down the non-JSON branches.
-            bool isJson = response.Content.Headers.ContentType != null && response.Content.Headers.ContentType.Equals(new MediaTypeHeaderValue("application/json"));
+            // Only the media type counts, so "application/json; charset=utf-8" is JSON too.
+            bool isJson = response.Content.Headers.ContentType != null && response.Content.Headers.ContentType.MediaType == "application/json";
 
 
             if (response.StatusCode == HttpStatusCode.OK)
@@ -181,9 +180,15 @@ namespace EvvaTix
                 {
                     if (isJson)
                     {
-                        // Parse errors here and in the branch below are not caught, unlike the
-                        // success paths.
-                        JToken j = JToken.Parse(responseString);
+                        JToken j = null;
+                        try
+                        {
+                            j = JToken.Parse(responseString);
+                        }
+                        catch
+                        {
+                            // A body labelled JSON that does not parse is reported with no token.
+                        }
                         onError(response.StatusCode, responseString, j);
                     }
                     else
@@ -197,7 +202,15 @@ namespace EvvaTix
 
                 if (isJson)
                 {
-                    JToken j = JToken.Parse(responseString);
+                    JToken j = null;
+                    try
+                    {
+                        j = JToken.Parse(responseString);
+                    }
+                    catch
+                    {
+                        // As above.
+                    }
                     onError(response.StatusCode, responseString, j);
                 }
                 else {

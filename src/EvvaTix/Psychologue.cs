@@ -70,7 +70,7 @@ namespace EvvaTix
                 string folderPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
                 string folder = folderPath;
 
-                WebClient client = new WebClient();
+                using WebClient client = new WebClient();
 
                 // The file name is the last URL segment, so two URLs ending in the same name share
                 // one cached file and the later download overwrites it.
@@ -179,11 +179,10 @@ namespace EvvaTix
             {
                 JArray jSpecialites = (JArray)jObject["specialites"];
 
-                // An empty array leaves specialites untouched instead of setting an empty list.
+                specialites = new List<string>();
+
                 if (jSpecialites.Count > 0)
                 {
-                    specialites = new List<string>();
-
                     foreach (string jSpecialite in jSpecialites)
                     {
                         specialites.Add(jSpecialite);
