@@ -458,7 +458,9 @@ namespace RenlaTor
 				PsyCardView v = new PsyCardView(context, true);
 				v.Clickable = true;
                 v.MaxCardElevation = 0; // pour appareils pre-lolipop, sinon overlay le héritage se passe pas bien
-				v.Foreground = context.Theme.ObtainStyledAttributes(Resource.Style.AppTheme, new int[] { Android.Resource.Attribute.SelectableItemBackground }).GetDrawable(0);
+				Android.Content.Res.TypedArray attrs = context.Theme.ObtainStyledAttributes(Resource.Style.AppTheme, new int[] { Android.Resource.Attribute.SelectableItemBackground });
+				v.Foreground = attrs.GetDrawable(0);
+				attrs.Recycle();
 				// A follow change can alter several cards, so the whole list is rebound.
 				v.FollowStatusChanged += delegate {
 					NotifyDataSetChanged();

@@ -293,6 +293,7 @@ namespace Android.Content.Res
 	public class TypedArray : Java.Lang.Object
 	{
 		public Drawable GetDrawable(int index) { return new Drawable(); }
+		public void Recycle() { }
 	}
 }
 
