@@ -515,7 +515,7 @@ namespace EvvaTix
 
 		public static List<string> GetDisponibilitesHeures (List<DisponibiliteDates> dispos, string format)
 		{
-			var dispoDispoHours = new List<string>();
+			var dispoHours = new List<string>();
 			foreach (var currentDispo in dispos) {
 				// HH is on the 24-hour clock, and minutes appear only when non-zero. With format
 				// "{0} - {1}", 09:00 to 17:30 gives "09h - 17h30".
@@ -526,9 +526,9 @@ namespace EvvaTix
 				if (currentDispo.ToDate.Minute != 0)
 					_to += currentDispo.ToDate.ToString ("mm");
 				string fullTxt = string.Format(format, _from, _to);
-				dispoDispoHours.Add (fullTxt);
+				dispoHours.Add (fullTxt);
 			}
-			return dispoDispoHours;
+			return dispoHours;
 		}
 
 		/// <summary>

@@ -176,7 +176,7 @@ namespace EvvaTix
                     this.execute(onSuccess, onError);
 
                 },
-                (arg1, arg2, arg3) =>
+                (_, _, _) =>
                 {
                     if (isJson)
                     {

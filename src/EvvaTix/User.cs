@@ -184,14 +184,14 @@ namespace EvvaTix
 			http.setJToken(jObject);
 
 			http.execute(
-				(arg1, arg2) => { 
+				(responseString, jToken) => { 
 					if (onExecute != null) {
-						var newJObj = (JObject)arg2;
+						var newJObj = (JObject)jToken;
 						onExecute(newJObj);
 					}
 				}, 
-				(arg1, arg2, arg3) => {
-					onError(arg1, arg2, arg3);
+				(statusCode, responseString, jToken) => {
+					onError(statusCode, responseString, jToken);
 				}
 			);
 		}
@@ -273,8 +273,8 @@ namespace EvvaTix
             HttpRequest http = new HttpRequest (Config.API_URL + "/me/my_consults", true, true);
 
             http.execute (
-                (arg1, arg2) => { 
-                    var jArr = (JArray)arg2;
+                (responseString, jToken) => { 
+                    var jArr = (JArray)jToken;
                     this.consultations = new List<Consultation> ();
                     foreach (JObject jObj in jArr){
                         var c = Consultation.fromJObject(jObj);
@@ -283,7 +283,7 @@ namespace EvvaTix
 
                     onSuccess();
                 }, 
-                (arg1, arg2, arg3) => {
+                (statusCode, responseString, jToken) => {
                     onError();
                 }
             );

@@ -257,27 +257,27 @@ namespace RenlaTor
 
 		private void updateCBTypeImage(CBType cbType)
 		{
-			int seter = 0;
+			int imageResId = 0;
 
 			switch (cbType)
 			{
 				case CBType.Visa:
-					seter = Resource.Drawable.visa_24;
+					imageResId = Resource.Drawable.visa_24;
 					break;
 
 				case CBType.MasterCard:
-					seter = Resource.Drawable.mastercard_24;
+					imageResId = Resource.Drawable.mastercard_24;
 					break;
 
 				case CBType.CB:
-					seter = Resource.Drawable.cb_24;
+					imageResId = Resource.Drawable.cb_24;
 					break;
 				case CBType.Unknown:
-					seter = Resource.Drawable.ic_cbgrey_24;
+					imageResId = Resource.Drawable.ic_cbgrey_24;
 					break;
 			}
 
-			ivCBType.SetImageResource(seter);
+			ivCBType.SetImageResource(imageResId);
 		}
 
 		private bool isEditing;
