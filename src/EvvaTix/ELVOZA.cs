@@ -20,7 +20,7 @@ namespace EvvaTix
 		/// <summary>
 		/// String du numéro de plateforme lorsque l'utilisateur n'est pas logué
 		/// </summary>
-		private string platformCallNumber = "+33100000000";
+		private string platformCallNumber = Config.DefaultPlatformCallNumber;
 		public string PlatformCallNumber {
 			get {
 				// For PC users the number dialed is the user's Identifiant, not the platform
@@ -82,7 +82,7 @@ namespace EvvaTix
 				platformCallNumber = _num;
 			}
 
-			this.timerRefreshPsys = 60;
+			this.timerRefreshPsys = Config.TimerRefreshPsys;
 			loadSettings ();
 		}
 

@@ -69,7 +69,7 @@ namespace EvvaTix
                     url += "?token=" + User.Instance.JWT;
                 }
                 else {
-                    url += "?token=ANONYMOUS_TOKEN_PLACEHOLDER";
+                    url += "?token=" + Config.TOKEN_ANONYMOUS;
                 }
             }
 
