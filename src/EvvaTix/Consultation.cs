@@ -88,13 +88,13 @@ namespace EvvaTix
 
             if (psychologue == null)
             {
-                psychologue = EvvaTix.Psychologue.fromJObject(jObject);
+                psychologue = Psychologue.fromJObject(jObject);
             }
 
             // The casts throw when "consultation_id", "duree_reelle", "tarif" or "cout" are
             // missing or null. The "tarif" field feeds both the consultation and a newly parsed
             // practitioner.
-            Consultation c = new Consultation(psychologue)
+            return new Consultation(psychologue)
             {
                 consultationId = (int)jObject["consultation_id"],
                 dateDebut = ELVOZA.ParseDateTime((string)jObject["date_debut"]),
@@ -103,8 +103,6 @@ namespace EvvaTix
                 tarifMin = (double)jObject["tarif"],
                 coutTotal = (double)jObject["cout"]
             };
-
-            return c;
         }
 
     }

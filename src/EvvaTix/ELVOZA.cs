@@ -201,7 +201,7 @@ namespace EvvaTix
 
 				JArray a =(JArray)jToken;
 				foreach (JObject psyJson in a) {
-					Psychologue _psy = global::EvvaTix.Psychologue.fromJObject (psyJson);
+					Psychologue _psy = Psychologue.fromJObject (psyJson);
 					psychologues.Add(_psy);
 					// Follow IDs received from the settings call are applied only here, while the
 					// list is being built. If the settings reply arrives after the list has
@@ -242,7 +242,7 @@ namespace EvvaTix
 			// Only a successful response marks the psy as downloaded. Both outcomes call onFinish,
 			// so callers cannot tell success from failure.
 			request.execute ((obj, jToken) => {
-				((Psychologue)psy).updateProperties((JObject)jToken);
+				psy.updateProperties((JObject)jToken);
 				psyDetailsDownloaded.Add (psy);
 				// Fonction appelée en fin de téléchargement
 				onFinish ();
@@ -525,8 +525,7 @@ namespace EvvaTix
 				string _to = currentDispo.ToDate.ToString ("HH")+ "h";
 				if (currentDispo.ToDate.Minute != 0)
 					_to += currentDispo.ToDate.ToString ("mm");
-				string fullTxt = string.Format(format, _from, _to);
-				dispoHours.Add (fullTxt);
+				dispoHours.Add (string.Format(format, _from, _to));
 			}
 			return dispoHours;
 		}
@@ -562,9 +561,7 @@ namespace EvvaTix
 			default: throw new System.Exception("Illegal base64url string!");
 			}
 			
-			var converted = Convert.FromBase64String(output); // Standard base64 decoder
-			
-			return converted;
+			return Convert.FromBase64String(output); // Standard base64 decoder
 		}
 
 		/// <summary>

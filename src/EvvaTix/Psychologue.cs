@@ -67,8 +67,7 @@ namespace EvvaTix
         {
             if (urlString != null)
             {
-                string folderPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
-                string folder = folderPath;
+                string folder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
 
                 using WebClient client = new WebClient();
 
@@ -168,9 +167,7 @@ namespace EvvaTix
                         DateTime fromDate = DateTime.Parse(fromAllDate);
                         DateTime toDate = DateTime.Parse(toAllDate);
 
-                        DisponibiliteDates disponibiliteDates = new DisponibiliteDates(fromDate, toDate);
-
-                        dispoAVenir.Add(disponibiliteDates);
+                        dispoAVenir.Add(new DisponibiliteDates(fromDate, toDate));
                     }
                 }
             }

@@ -186,8 +186,7 @@ namespace EvvaTix
 			http.execute(
 				(responseString, jToken) => { 
 					if (onExecute != null) {
-						var newJObj = (JObject)jToken;
-						onExecute(newJObj);
+						onExecute((JObject)jToken);
 					}
 				}, 
 				(statusCode, responseString, jToken) => {
@@ -201,8 +200,7 @@ namespace EvvaTix
             Console.WriteLine("Reload session");
             if (currentAppType == appType.ELVOZA)
             {
-                string password = null;
-                password = Config_And.UserPassword;
+                string password = Config_And.UserPassword;
                 if (password == null)
                 {
                     Console.WriteLine("Reload session -> Error");
@@ -277,8 +275,7 @@ namespace EvvaTix
                     var jArr = (JArray)jToken;
                     this.consultations = new List<Consultation> ();
                     foreach (JObject jObj in jArr){
-                        var c = Consultation.fromJObject(jObj);
-                        this.consultations.Add(c);
+                        this.consultations.Add(Consultation.fromJObject(jObj));
                     }
 
                     onSuccess();
